@@ -63,6 +63,11 @@ namespace PAInquiry
             }
         }
 
+        private void Done_Click(object sender, EventArgs e)
+        {
+            Close();
+        }
+
         private void Cancel_Click(object sender, EventArgs e)
         {
             System.Windows.Forms.Application.Exit();
@@ -186,9 +191,9 @@ namespace PAInquiry
                     lbl_finished.Text = String.Format("Addint PID {0} to Database", info[PID]);
                     lbl_finished.Visible = true;
 
-                    // The return value is ignored, so a record whose insert fails is still counted
-                    // in recordcounter.
-                    dbObj.InsertNewPatient(bytes, scanoffset, pdfcounter, info, datewp, number_nuclides);
+                    // A record whose insert fails stops the import with the database's message.
+                    if (dbObj.InsertNewPatient(bytes, scanoffset, pdfcounter, info, datewp, number_nuclides) == -1)
+                        throw new Exception(dbObj.dbError);
                     recordcounter++;
                     // update progress bar if less than its max.
                     if (recordcounter < progressBar1.Maximum)
@@ -384,6 +389,7 @@ namespace PAInquiry
             this.btn_Done.Text = "Import Complete\r\nReturn to Application";
             this.btn_Done.UseVisualStyleBackColor = true;
             this.btn_Done.Visible = false;
+            this.btn_Done.Click += new System.EventHandler(this.Done_Click);
             // 
             // CopyDBForm
             // 
