@@ -50,7 +50,7 @@ namespace PAInquiry
         public bool writeUser(string name, string password, string type)
         {
             Database db = new Database();
-            string query = string.Format("select count(*) from user where ulogin='{0}' and upass='{1}'", Quote(name), Quote(password));
+            string query = string.Format("select count(*) from user where ulogin='{0}'", Quote(name));
             db.ExecuteScalar(query);
 
             if (db.dbError != string.Empty)

@@ -34,6 +34,7 @@ namespace PAInquiry.Tests
             user again = new user();
             Assert.False(again.writeUser("O'Brien", "it's", "U"));
             Assert.Equal("User O'Brien already exists", again.userError);
+            Assert.False(new user().writeUser("O'Brien", "other", "U"));
 
             user login = new user();
             Assert.True(login.readUser("O'Brien", "it's"), login.userError);
