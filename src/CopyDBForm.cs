@@ -89,11 +89,12 @@ namespace PAInquiry
             
             Database dbObj = new Database();
             btn_cancel.Enabled = false;
+            btn_Save.Enabled = false;
+            FileStream fs = null;
         
             try
             {
                 // fixed block data structure
-                FileStream fs;
                 int maxrecords;
 
                 if (filename.Length > 0)
@@ -138,10 +139,10 @@ namespace PAInquiry
                         }                     
                     }
                     string strlen = System.Text.ASCIIEncoding.ASCII.GetString(bytes, 1, 6);
-                    // The length field counts the whole record; subtracting 5 leaves the body
-                    // still ending in the ETX, which the scan below finds. Non-digit text here
-                    // throws and ends the import.
-                    int byteslen = Convert.ToInt32(strlen) - 5;  // don't count length field or the STX and ETX trailers
+                    // The length field counts the whole record; subtracting the 7 bytes already
+                    // read leaves the body still ending in the ETX, which the scan below finds.
+                    // Non-digit text here throws and ends the import.
+                    int byteslen = Convert.ToInt32(strlen) - 7;  // don't count length field or the STX already read
                     // read off body
                     readBytes(out bytes, byteslen, br);
 
@@ -210,6 +211,7 @@ namespace PAInquiry
                 // Any failure, including a malformed length, date count or missing ETX, sets state
                 // 4 and leaves the Done button reading only "Return to Application".
                 state = 4;
+                if (fs != null) fs.Close();
                 MessageBox.Show(ex.Message);
             }
         

@@ -112,6 +112,11 @@ namespace PAInquiry
                 dbError = ex.Message;
                 return false;
             }
+            finally
+            {
+                if (sql_cmd != null) sql_cmd.Dispose();
+                if (sql_con != null) sql_con.Close();
+            }
             return true;
     
         }
@@ -128,6 +133,7 @@ namespace PAInquiry
                 Buffer.BlockCopy(pdf, pdfstart, arraydata, 0, pdflen);   
                 this.SetConnection();
                 sql_con.Open();
+                SQLiteTransaction transaction = sql_con.BeginTransaction();
                 sql_cmd = sql_con.CreateCommand();
                 sql_cmd.CommandText = "insert into export (reptype,pid,lname,fname,mi,dob,pdf) values (@reptype,@pid,@lname,@fname,@mi,@dob,@pdfFile)";
                 sql_cmd.Parameters.Add("@reptype", System.Data.DbType.String).Value = patient[6];
@@ -156,7 +162,9 @@ namespace PAInquiry
                     sql_cmd.ExecuteNonQuery();
                 }
 
-                // Reached only on success; an exception before this leaves the connection open.
+                // Reached only on success; on an exception the close in finally rolls back the
+                // report and any of its draws.
+                transaction.Commit();
                 sql_con.Close();
                 return ((int)pkid);
             }
@@ -166,9 +174,14 @@ namespace PAInquiry
                 dbError = ex.Message;
                 return(-1);
             }
+            finally
+            {
+                if (sql_cmd != null) sql_cmd.Dispose();
+                if (sql_con != null) sql_con.Close();
+            }
         }
    
-        public void WriteBlob(byte[] buffer)
+        public void WriteBlob(byte[] buffer, int key)
         {
             dbError = "";
             try
@@ -176,8 +189,8 @@ namespace PAInquiry
                 this.SetConnection();
                 sql_con.Open();
                 sql_cmd = sql_con.CreateCommand();
-                // With no WHERE clause this sets the pdf column on every row of export.
-                sql_cmd.CommandText = "update export set pdf=@pdfFile";
+                sql_cmd.CommandText = "update export set pdf=@pdfFile where pk=@pk";
+                sql_cmd.Parameters.Add("@pk", System.Data.DbType.Int32).Value = key;
 
                 sql_cmd.Parameters.Add("@pdfFile", System.Data.DbType.Binary, 20).Value = buffer;
                 sql_cmd.ExecuteNonQuery();
@@ -186,6 +199,11 @@ namespace PAInquiry
             catch (Exception ex)
             {
                 dbError = ex.Message;
+            }
+            finally
+            {
+                if (sql_cmd != null) sql_cmd.Dispose();
+                if (sql_con != null) sql_con.Close();
             }
         }
 
@@ -218,6 +236,11 @@ namespace PAInquiry
             {
                 dbError = ex.Message;
                 return (null);
+            }
+            finally
+            {
+                if (sql_cmd != null) sql_cmd.Dispose();
+                if (sql_con != null) sql_con.Close();
             }
         }
      
@@ -262,6 +285,11 @@ namespace PAInquiry
             {
                 dbError = ex.Message;
             }
+            finally
+            {
+                if (sql_cmd != null) sql_cmd.Dispose();
+                if (sql_con != null) sql_con.Close();
+            }
         }
         public DataTable LoadData(string txtQuery)
         {
@@ -282,6 +310,12 @@ namespace PAInquiry
             {
                 dbError = ex.Message;
                 return (null);
+            }
+            finally
+            {
+                if (sql_db != null) sql_db.Dispose();
+                if (sql_cmd != null) sql_cmd.Dispose();
+                if (sql_con != null) sql_con.Close();
             }
         }
 
@@ -309,6 +343,11 @@ namespace PAInquiry
             {
                 dbError = ex.Message;
                 return 0;
+            }
+            finally
+            {
+                if (sql_cmd != null) sql_cmd.Dispose();
+                if (sql_con != null) sql_con.Close();
             }
         }
 

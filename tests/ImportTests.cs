@@ -16,10 +16,11 @@ namespace PAInquiry.Tests
         private readonly Database db = TestHome.FreshDatabase();
         private readonly CopyDBForm form = new CopyDBForm();
         private readonly string archive = Path.GetTempFileName();
+        private string DatabaseFile { get { return Path.Combine(db.dbhomeDir, db.dbName); } }
 
         /// <summary>
-        /// One archive record: STX, a six-digit length that counts the length field, the body and
-        /// the ETX less one, the fixed fields, the draw dates (date and time), the PDF bytes, ETX.
+        /// One archive record: STX, a six-digit length that counts the whole record, the fixed
+        /// fields, the draw dates (date and time), the PDF bytes, ETX.
         /// </summary>
         private static byte[] Record(string pid, string dob, char flag, string[] draws, byte[] pdf, byte etx = 0x03)
         {
@@ -31,7 +32,7 @@ namespace PAInquiry.Tests
             List<byte> body = new List<byte>(Encoding.ASCII.GetBytes(fields.ToString()));
             body.AddRange(pdf);
             List<byte> record = new List<byte> { 0x02 };
-            record.AddRange(Encoding.ASCII.GetBytes((body.Count + 6).ToString("000000")));
+            record.AddRange(Encoding.ASCII.GetBytes((body.Count + 8).ToString("000000")));
             record.AddRange(body);
             record.Add(etx);
             return record.ToArray();
@@ -45,14 +46,19 @@ namespace PAInquiry.Tests
             }
             form.Show();
             TestHome.Find(form, "tb_dbfile").Text = archive;
+            TestHome.Find(form, "btn_Save").Visible = true;
             TestHome.Click(form, "Save_Click");
         }
 
         [Fact]
         public void ImportStoresReportsDrawDatesAndPdfsThenReturns()
         {
-            Import(Record("P1001", "1960-01-15", '0', new[] { "2020-03-0108:30:00", "2020-03-0209:45:00" }, PdfOne),
-                   Record("P1002", "1975-07-04", '1', new[] { "2021-11-3023:05:00" }, PdfTwo));
+            Button import = (Button)TestHome.Find(form, "btn_Save");
+            Timer again = new Timer { Interval = 1 };
+            again.Tick += delegate { again.Stop(); import.PerformClick(); };  // a second click while it runs
+            again.Start();
+            TestHome.ClosingMessageBox(() => Import(Record("P1001", "1960-01-15", '0', new[] { "2020-03-0108:30:00", "2020-03-0209:45:00" }, PdfOne),
+                                                    Record("P1002", "1975-07-04", '1', new[] { "2021-11-3023:05:00" }, PdfTwo)));
 
             Assert.Equal(2, form.state);
             Assert.Equal("Import of Archive Reports Complete! 2 reports imported.", TestHome.Find(form, "lbl_finished").Text);
@@ -73,23 +79,49 @@ namespace PAInquiry.Tests
             Assert.Equal(1, db.ExecuteScalar("select count(*) from drawdt where link=" + pk2 + " and draw like '2021-11-30 23:05:00%'"));
             Assert.Equal(PdfOne, db.ReadPDF(pk1));
             Assert.Equal(PdfTwo, db.ReadPDF(pk2));
+            byte[] replaced = { 0x25, 0x50, 0x44, 0x46, 0x33 };
+            db.WriteBlob(replaced, pk2);
+            Assert.Equal(replaced, db.ReadPDF(pk2));
+            Assert.Equal(PdfOne, db.ReadPDF(pk1));
+            Assert.Equal(0, TestHome.OpenHandles(DatabaseFile));
 
             ((Button)TestHome.Find(form, "btn_Done")).PerformClick();
             Assert.True(form.IsDisposed);
         }
 
         [Theory]
-        [InlineData("1960-01-15", (byte)0x58)]
-        [InlineData("1960-99-99", (byte)0x03)]
-        public void BrokenRecordStopsTheImportUninitialized(string dob, byte etx)
+        [InlineData("1960-01-15", "2020-03-0208:30:00", (byte)0x58)]
+        [InlineData("1960-99-99", "2020-03-0208:30:00", (byte)0x03)]
+        [InlineData("1960-01-15", "2020-99-0208:30:00", (byte)0x03)]
+        public void BrokenRecordStopsTheImportUninitialized(string dob, string lastDraw, byte etx)
         {
             byte[] good = Record("P1001", "1960-01-15", '0', new[] { "2020-03-0108:30:00" }, PdfOne);
-            TestHome.ClosingMessageBox(() => Import(good, Record("P1002", dob, '0', new string[0], PdfTwo, etx)));
+            byte[] broken = Record("P1002", dob, '0', new[] { "2020-03-0108:30:00", lastDraw }, PdfTwo, etx);
+            TestHome.ClosingMessageBox(() => Import(good, broken));
 
             Assert.Equal(4, form.state);
             Assert.Equal(0, db.ExecuteScalar("select count(*) from initialized"));
+            Assert.Equal(0, db.ExecuteScalar("select count(*) from export where pid like 'P1002%'"));
+            Assert.Equal(1, db.ExecuteScalar("select count(*) from drawdt"));
+            Assert.Equal(0, TestHome.OpenHandles(DatabaseFile));
             Assert.False(db.Exists());
             form.Close();
+        }
+
+        [Fact]
+        public void FailingStatementsReleaseTheDatabaseFile()
+        {
+            File.WriteAllBytes(DatabaseFile, new byte[0]);  // a database file without the tables
+
+            Assert.False(db.Exists());
+            db.ExecuteQuery("delete from export");
+            Assert.NotEqual("", db.dbError);
+            Assert.Null(db.LoadData("select pk from export"));
+            Assert.Null(db.ReadPDF(1));
+            db.WriteBlob(PdfOne, 1);
+            Assert.NotEqual("", db.dbError);
+            Assert.False(db.InitializeDB(1));
+            Assert.Equal(0, TestHome.OpenHandles(DatabaseFile));
         }
     }
 }

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Text;
 using System.Windows.Forms;
 using Xunit;
 
@@ -30,6 +32,22 @@ namespace PAInquiry.Tests
         public static Control Find(Form form, string name)
         {
             return form.Controls[name];
+        }
+
+        [DllImport("libc")]
+        private static extern int readlink(string path, byte[] buffer, int size);
+
+        /// <summary>Counts the files under the path that this process holds open (Linux /proc).</summary>
+        public static int OpenHandles(string path)
+        {
+            int count = 0;
+            byte[] target = new byte[4096];
+            foreach (string fd in Directory.GetFiles("/proc/self/fd"))
+            {
+                int length = readlink(fd, target, target.Length);
+                if (length > 0 && Encoding.UTF8.GetString(target, 0, length).StartsWith(path)) count++;
+            }
+            return count;
         }
 
         /// <summary>Runs the action and closes the MessageBox that it opens, as a person would.</summary>
