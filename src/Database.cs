@@ -89,6 +89,14 @@ namespace PAInquiry
             sql_con = new SQLiteConnection(sql_con_str);
         }
 
+        private void CloseConnection()
+        {
+            // The command's statements are disposed first: until then the library keeps the file
+            // open, and an unfinished transaction's lock held, even after Close.
+            if (sql_cmd != null) sql_cmd.Dispose();
+            if (sql_con != null) sql_con.Close();
+        }
+
         public bool InitializeDB(int records)
         {
             dbError = "";
@@ -114,8 +122,7 @@ namespace PAInquiry
             }
             finally
             {
-                if (sql_cmd != null) sql_cmd.Dispose();
-                if (sql_con != null) sql_con.Close();
+                CloseConnection();
             }
             return true;
     
@@ -176,8 +183,7 @@ namespace PAInquiry
             }
             finally
             {
-                if (sql_cmd != null) sql_cmd.Dispose();
-                if (sql_con != null) sql_con.Close();
+                CloseConnection();
             }
         }
    
@@ -202,8 +208,7 @@ namespace PAInquiry
             }
             finally
             {
-                if (sql_cmd != null) sql_cmd.Dispose();
-                if (sql_con != null) sql_con.Close();
+                CloseConnection();
             }
         }
 
@@ -239,8 +244,7 @@ namespace PAInquiry
             }
             finally
             {
-                if (sql_cmd != null) sql_cmd.Dispose();
-                if (sql_con != null) sql_con.Close();
+                CloseConnection();
             }
         }
      
@@ -287,8 +291,7 @@ namespace PAInquiry
             }
             finally
             {
-                if (sql_cmd != null) sql_cmd.Dispose();
-                if (sql_con != null) sql_con.Close();
+                CloseConnection();
             }
         }
         public DataTable LoadData(string txtQuery)
@@ -314,8 +317,7 @@ namespace PAInquiry
             finally
             {
                 if (sql_db != null) sql_db.Dispose();
-                if (sql_cmd != null) sql_cmd.Dispose();
-                if (sql_con != null) sql_con.Close();
+                CloseConnection();
             }
         }
 
@@ -346,8 +348,7 @@ namespace PAInquiry
             }
             finally
             {
-                if (sql_cmd != null) sql_cmd.Dispose();
-                if (sql_con != null) sql_con.Close();
+                CloseConnection();
             }
         }
 
