@@ -143,16 +143,16 @@ namespace PAInquiry
                 SQLiteTransaction transaction = sql_con.BeginTransaction();
                 sql_cmd = sql_con.CreateCommand();
                 sql_cmd.CommandText = "insert into export (reptype,pid,lname,fname,mi,dob,pdf) values (@reptype,@pid,@lname,@fname,@mi,@dob,@pdfFile)";
-                sql_cmd.Parameters.Add("@reptype", System.Data.DbType.String).Value = patient[6];
+                sql_cmd.Parameters.Add("@reptype", System.Data.DbType.String).Value = patient[REPORTTYPE];
                 sql_cmd.Parameters.Add("@pdfFile", System.Data.DbType.Binary).Value = arraydata;
-                sql_cmd.Parameters.Add("@pid", System.Data.DbType.String).Value = patient[0];
-                sql_cmd.Parameters.Add("@lname", System.Data.DbType.String).Value = patient[2];
-                sql_cmd.Parameters.Add("@fname", System.Data.DbType.String).Value = patient[1];
-                sql_cmd.Parameters.Add("@mi", System.Data.DbType.String).Value = patient[3];
+                sql_cmd.Parameters.Add("@pid", System.Data.DbType.String).Value = patient[PID];
+                sql_cmd.Parameters.Add("@lname", System.Data.DbType.String).Value = patient[LNAME];
+                sql_cmd.Parameters.Add("@fname", System.Data.DbType.String).Value = patient[FNAME];
+                sql_cmd.Parameters.Add("@mi", System.Data.DbType.String).Value = patient[MI];
                 // Convert.ToDateTime parses with the current culture, so DOB text in a different
                 // date order can fail or swap day and month; a failure returns -1 with the message
                 // in dbError.
-                DateTime dateConvert = Convert.ToDateTime(patient[4]);
+                DateTime dateConvert = Convert.ToDateTime(patient[DOB]);
                 string yourDobFormate = dateConvert.ToString("yyyy-MM-dd");
                 sql_cmd.Parameters.Add("@dob", System.Data.DbType.DateTime).Value = yourDobFormate;
                 sql_cmd.ExecuteNonQuery();
