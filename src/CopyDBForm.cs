@@ -129,7 +129,7 @@ namespace PAInquiry
 
                         if (dbObj.InitializeDB(recordcounter))
                         {
-                            lbl_finished.Text = String.Format("Import of Archive Reports Complete! {0} reports imported.", recordcounter.ToString());
+                            lbl_finished.Text = String.Format("Import of Archive Reports Complete! {0} reports imported.", recordcounter);
                             state = 2;
                             return;
                         }

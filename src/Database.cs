@@ -112,7 +112,7 @@ namespace PAInquiry
                 // The marker row written here is what Exists later counts to decide the database
                 // is ready.
                 sql_cmd.CommandText = String.Format("insert into initialized (numrec,created) values ('{0}',@created)", records );
-                stamp = String.Format(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
+                stamp = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                 sql_cmd.Parameters.Add("@created", System.Data.DbType.DateTime).Value = stamp;
                 sql_cmd.ExecuteNonQuery();            }
             catch (System.Exception ex)
@@ -262,9 +262,7 @@ namespace PAInquiry
                 // loop; each pass appends at most 2048 bytes.
                 while ((bytesRead = reader.GetBytes(0, fieldOffset, buffer, 0, buffer.Length)) > 0)
                 {
-                    byte[] cooked = new byte[bytesRead];
-                    Buffer.BlockCopy(buffer, 0, cooked, 0, (int)bytesRead);
-                    stream.Write(cooked, 0, cooked.Length);
+                    stream.Write(buffer, 0, (int)bytesRead);
                     fieldOffset += bytesRead;
                 }
                 

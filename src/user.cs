@@ -1,5 +1,4 @@
 using System;
-using System.Net.Sockets;
 using System.Data;
 using System.Data.SQLite;
 
@@ -23,9 +22,7 @@ namespace PAInquiry
         {
             Database db = new Database();
             string query = string.Format("select upk,ulogin, upass, utype from user where ulogin='{0}' and upass='{1}'", Quote(name), Quote(password));
-            DataTable dataExists = new DataTable();
-
-            dataExists = db.LoadData(query);
+            DataTable dataExists = db.LoadData(query);
 
             if (dataExists == null)
             {
