@@ -67,10 +67,10 @@ namespace PAInquiry
                 // Takes the parent of the startup folder as the source, so the bundled database
                 // file is expected one level above the executable.
                 string path = Path.GetDirectoryName(Application.StartupPath);
-                string targetPath = String.Format("{0}\\{1}", path, dbName);
+                string sourcePath = String.Format("{0}\\{1}", path, dbName);
                 string destFile = String.Format("{0}\\{1}", dbhomeDir, dbName);
 
-                System.IO.File.Copy(targetPath, destFile, true);
+                System.IO.File.Copy(sourcePath, destFile, true);
                
                 
             }
