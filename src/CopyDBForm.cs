@@ -161,12 +161,12 @@ namespace PAInquiry
                     // for the date, 8 for the time) starting at offset 103, so with 3 entries the
                     // PDF begins at 103 + 54 = 157.
                     number_nuclides = Convert.ToInt32(System.Text.ASCIIEncoding.ASCII.GetString(bytes, 101, 2));
-                    string[,] datewp = new string[number_nuclides, 2];
+                    string[,] draw = new string[number_nuclides, 2];
                     int scanoffset = 103;
                     for (int z = 0; z < number_nuclides; z++)
                     {
-                        datewp[z, 0] = new System.Text.ASCIIEncoding().GetString(bytes, scanoffset, 10);
-                        datewp[z, 1] = System.Text.ASCIIEncoding.ASCII.GetString(bytes, scanoffset + 10, 8);
+                        draw[z, 0] = new System.Text.ASCIIEncoding().GetString(bytes, scanoffset, 10);
+                        draw[z, 1] = System.Text.ASCIIEncoding.ASCII.GetString(bytes, scanoffset + 10, 8);
                         scanoffset = scanoffset + 18;
                     }
 
@@ -193,7 +193,7 @@ namespace PAInquiry
                     lbl_finished.Visible = true;
 
                     // A record whose insert fails stops the import with the database's message.
-                    if (dbObj.InsertNewPatient(bytes, scanoffset, pdfcounter, info, datewp, number_nuclides) == -1)
+                    if (dbObj.InsertNewPatient(bytes, scanoffset, pdfcounter, info, draw, number_nuclides) == -1)
                         throw new Exception(dbObj.dbError);
                     recordcounter++;
                     // update progress bar if less than its max.

@@ -153,8 +153,8 @@ namespace PAInquiry
                 // date order can fail or swap day and month; a failure returns -1 with the message
                 // in dbError.
                 DateTime dateConvert = Convert.ToDateTime(patient[DOB]);
-                string yourDobFormate = dateConvert.ToString("yyyy-MM-dd");
-                sql_cmd.Parameters.Add("@dob", System.Data.DbType.DateTime).Value = yourDobFormate;
+                string dob = dateConvert.ToString("yyyy-MM-dd");
+                sql_cmd.Parameters.Add("@dob", System.Data.DbType.DateTime).Value = dob;
                 sql_cmd.ExecuteNonQuery();
                 // Read on the same open connection straight after the insert, before any other
                 // statement, so it is this row's id.
