@@ -172,7 +172,6 @@ namespace PAInquiry
                 // Reached only on success; on an exception the close in finally rolls back the
                 // report and any of its draws.
                 transaction.Commit();
-                sql_con.Close();
                 return ((int)pkid);
             }
             catch (Exception ex)
@@ -200,7 +199,6 @@ namespace PAInquiry
 
                 sql_cmd.Parameters.Add("@pdfFile", System.Data.DbType.Binary, 20).Value = buffer;
                 sql_cmd.ExecuteNonQuery();
-                sql_con.Close();
             }
             catch (Exception ex)
             {
@@ -234,7 +232,6 @@ namespace PAInquiry
 
                 }
 
-                sql_con.Close();
                 return (array);
             }
             catch (Exception ex)
@@ -281,7 +278,6 @@ namespace PAInquiry
                 sql_cmd = sql_con.CreateCommand();
                 sql_cmd.CommandText = txtQuery;
                 sql_cmd.ExecuteNonQuery();
-                sql_con.Close();
             }
             catch (Exception ex)
             {
@@ -304,7 +300,6 @@ namespace PAInquiry
                 sql_cmd.CommandText = txtQuery;
                 sql_db = new SQLiteDataAdapter(txtQuery, sql_con);
                 sql_db.Fill(data);
-                sql_con.Close();
                 return (data);
             }
             catch (Exception ex)
@@ -329,7 +324,6 @@ namespace PAInquiry
                 sql_cmd = sql_con.CreateCommand();
                 sql_cmd.CommandText = query;
                 object value = sql_cmd.ExecuteScalar();
-                sql_con.Close();
                 // A null result means no row; a database NULL arrives as DBNull, which
                 // Convert.ToInt32 turns into 0.
                 if (value != null)
